@@ -3,7 +3,7 @@
 // </summary>
 using System;
 using System.IO;
-using ErrorLog;
+using Obvivia.Interfaces.ErrorLog;
 
 namespace Obvivia.Reseller.SOLVATEC
 {

@@ -12,6 +12,8 @@ using Obvivia.Interfaces.ErrorLog;
 
 namespace Obvivia.Reseller.SOLVATEC.Book
 {
+	using PhotoCenterSettings = Obvivia.Reseller.SOLVATEC.PagePrint.PhotoCenterSettings;
+
 	/// <summary>
 	/// Keeps one process-wide catalogue of book products. Initialize and DownloadProductUpdates
 	/// replace the shared instance, so callers that kept the old Current instance keep reading the

@@ -10,6 +10,8 @@ using System.Collections.Generic;
 
 namespace Obvivia.Reseller.SOLVATEC.Book
 {
+	using PhotoCenterSettings = Obvivia.Reseller.SOLVATEC.PagePrint.PhotoCenterSettings;
+
 	/// <summary>
 	/// This provider enables book ordering services.
 	/// </summary>

@@ -11,12 +11,12 @@ using System.Runtime.InteropServices;
 
 using Obvivia.Interfaces.OrderProvider;
 
-using myStoryProvider;
-
 #endregion
 
 namespace Obvivia.Reseller.SOLVATEC.Book
 {
+	using PhotoCenterSettings = Obvivia.Reseller.SOLVATEC.PagePrint.PhotoCenterSettings;
+
 	public class FormRemotePurchase : System.Windows.Forms.Form
 	{
 		#region private variables
@@ -784,7 +784,7 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 			catch(Exception ex)
 			{
 				System.Console.WriteLine(ex.Message);
-                Obvivia.Reseller.SOLVATEC.Book.ErrorService.Log(ex);
+                ErrorService.Log(ex);
 	}
 			finally
 			{

@@ -10,6 +10,9 @@ using Obvivia.Reseller.SOLVATEC.Book;
 
 namespace Obvivia.Reseller.SOLVATEC.Book
 {
+    using PhotoCenterSettings = Obvivia.Reseller.SOLVATEC.PagePrint.PhotoCenterSettings;
+    using FileUploaderPost = Obvivia.Reseller.SOLVATEC.PagePrint.FileUploaderPost;
+
     /// <summary>
     /// Client for the print service's order flow. Call order: ValidateUser, then BeginOrder or
     /// StartUpload, then IsReadyForUpload until Ready, then StartTransfer/TransferData/EndTransfer

@@ -2,13 +2,15 @@ using System;
 using System.Net;
 using System.IO;
 using System.Text;
+using System.Xml;
 
 namespace Obvivia.Reseller.SOLVATEC.PagePrint
 {
 	/// <summary>
-	/// Summary description for FileUploaderPost.
+	/// Multipart POST of one file at a time, for page prints and for books. The book upload reads
+	/// the bytes stored from the reply's Data/BytesStored.
 	/// </summary>
-	public class FileUploaderPost : FileUploader
+	public class FileUploaderPost : FileUploader, Book.FileUploader
 	{
 		private string	sUploadUri = string.Empty;
 		private string	sUploadID = string.Empty;
@@ -20,6 +22,7 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 
 		private string	sCrLf = new string( new char[] { '\r', '\n' } );
 		private string	sBoundary = string.Empty;
+		private string	sServerReply = string.Empty;
 
 		public FileUploaderPost( string UploadUri, string UploadID, string UserID, string Target )
 		{
@@ -27,6 +30,11 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 			sUploadID = UploadID;
 			sUserID = UserID;
 			sTarget = Target;
+		}
+
+		public FileUploaderPost( string UploadUri, int TransactionID, string UserIdent, string SessionToken )
+			: this( UploadUri, TransactionID.ToString(), UserIdent, SessionToken )
+		{
 		}
 
 		public bool StartTransfer( string Filename, long FileLength, string FileType )
@@ -146,6 +154,7 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 
 					count = streamRead.Read( read, 0, 256 );
 				}
+				sServerReply = sUploadResponse;
 
 				return true;
 			}
@@ -165,6 +174,17 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 
 				wreqTransfer = null;
 			}
+		}
+
+		public bool EndTransfer( out long FileBytesStored )
+		{
+			bool bResult = EndTransfer();
+
+			XmlDocument xmlReply = new XmlDocument();
+			xmlReply.XmlResolver = null;
+			xmlReply.LoadXml( sServerReply );
+			FileBytesStored = XmlSupport.ReadText( xmlReply.DocumentElement, "Data/BytesStored", 0 );
+			return bResult;
 		}
 
 		public void AbortTransfer()

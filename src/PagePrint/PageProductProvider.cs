@@ -9,7 +9,6 @@ using System.Drawing;
 
 using Obvivia.Interfaces.OrderProvider;
 using CaddyShoack;
-using Obvivia.Reseller.SOLVATEC.PageProducts;
 
 namespace Obvivia.Reseller.SOLVATEC.PagePrint
 {
