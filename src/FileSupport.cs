@@ -482,8 +482,8 @@ namespace Obvivia.Reseller.SOLVATEC
 		// <summary>
 		// Read a quantity that was placed
 		// in user and machine readable text files.
-		// The current culture is tried first, then
-		// the Invariant info.
+		// The Invariant info, which ToString writes, is
+		// tried first, then the current culture.
 		// 
 		// If the value is invalid, then raise an exception.
 		// </summary>
@@ -494,15 +494,15 @@ namespace Obvivia.Reseller.SOLVATEC
 			// http://msdn.microsoft.com/library/default.asp?url=/library/en-us/cpguide/html/cpconstandardnumericformatstrings.asp
 			try
             {
-				// The invariant parse runs only when the current-culture parse throws. A string
-				// both cultures accept keeps its current-culture meaning. If both fail, the
-				// invariant exception reaches the caller.
-				return float.Parse( Value );
+				// The current-culture parse runs only when the invariant parse throws, so "203.2"
+				// stays 203.2 where '.' groups thousands. If both fail, the current-culture
+				// exception reaches the caller.
+				return float.Parse( Value,
+                                    System.Globalization.NumberFormatInfo.InvariantInfo );
 			}
 			catch
             {
-				return float.Parse( Value,
-                                    System.Globalization.NumberFormatInfo.InvariantInfo );
+				return float.Parse( Value );
 			}
 		}
 

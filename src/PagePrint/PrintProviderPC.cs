@@ -35,8 +35,8 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
         UriBuilder ub;
 
         /// <summary>
-        /// Null until StartUpload succeeds; transfer or abort calls made before that throw
-        /// NullReferenceException.
+        /// Null until StartUpload succeeds; transfer calls made before that throw
+        /// NullReferenceException, and an abort does nothing.
         /// </summary>
         FileUploader objUploader;
 
@@ -315,7 +315,8 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 
         public void AbortTransfer()
         {
-            objUploader.AbortTransfer();
+            if (objUploader != null)
+                objUploader.AbortTransfer();
         }
 
         /// <summary>

@@ -48,6 +48,7 @@ namespace PrintService
 		public string Password = "demo";
 		public Version MinimumClientVersion = null;
 		public string UploadMethod = "POST";
+		public int MaxImages = 500;
 		public string BookCatalogueFile;
 		public string PageCatalogueFile;
 		public string UploadFolder = Path.Combine( Path.GetTempPath(), "PrintServiceUploads" );
@@ -317,7 +318,7 @@ namespace PrintService
 			int nImages;
 			if( Value( form, "U" ) != sCustomerId )
 				return Reply( 1, "Unknown user." ).OuterXml;
-			if( !int.TryParse( Value( form, "NumImages" ), out nImages ) || nImages < 1 )
+			if( !int.TryParse( Value( form, "NumImages" ), out nImages ) || nImages < 1 || nImages > MaxImages )
 				return Reply( 2, "Invalid number of files." ).OuterXml;
 
 			Upload upload = NewUpload( Album( Value( form, "PD" )), nImages );
