@@ -129,16 +129,22 @@ namespace PrintService
 					return;
 				}
 
-				try
-				{
-					Handle( ctx );
-				}
-				catch( Exception ex )
-				{
-					Console.Error.WriteLine( "print service: {0}", ex );
-					ctx.Response.StatusCode = 500;
-					ctx.Response.Close();
-				}
+				// Each request on a thread of its own, so that an upload the client gave up on
+				// holds up no other request
+				ThreadPool.QueueUserWorkItem( o => HandleSafely( ctx ));
+			}
+		}
+
+		void HandleSafely( HttpListenerContext ctx )
+		{
+			try
+			{
+				Handle( ctx );
+			}
+			catch( Exception ex )
+			{
+				Console.Error.WriteLine( "print service: {0}", ex.Message );
+				ctx.Response.Abort();
 			}
 		}
 
