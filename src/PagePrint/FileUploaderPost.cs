@@ -7,8 +7,7 @@ using System.Xml;
 namespace Obvivia.Reseller.SOLVATEC.PagePrint
 {
 	/// <summary>
-	/// Multipart POST of one file at a time, for page prints and for books. The book upload reads
-	/// the bytes stored from the reply's Data/BytesStored.
+	/// Summary description for FileUploaderPost.
 	/// </summary>
 	public class FileUploaderPost : FileUploader, Book.FileUploader
 	{
@@ -176,6 +175,9 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 			}
 		}
 
+		/// <summary>
+		/// The book upload's end, which reads the bytes stored from the reply's Data/BytesStored.
+		/// </summary>
 		public bool EndTransfer( out long FileBytesStored )
 		{
 			bool bResult = EndTransfer();
