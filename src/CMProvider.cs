@@ -92,6 +92,7 @@ namespace Obvivia.Reseller.SOLVATEC
 			if( bInitialized )
 				throw new Exception( "Already initialized." );
 
+			exLast = null;
 			try
 			{
 				// Who we are
@@ -149,8 +150,7 @@ namespace Obvivia.Reseller.SOLVATEC
 			}
 			finally
 			{
-				// exLast is never cleared, so an error from an earlier call to this object would
-				// also be rethrown here.
+				// exLast is cleared at the start, so only this call's error is rethrown here.
 				if( exLast != null )
 					throw exLast;
 			}
@@ -441,9 +441,9 @@ namespace Obvivia.Reseller.SOLVATEC
 		{
 			get
 			{
-				if( objBookProvider.LastException != null )
+				if( objBookProvider != null && objBookProvider.LastException != null )
 					return objBookProvider.LastException;
-				if( objPageProvider.LastException != null )
+				if( objPageProvider != null && objPageProvider.LastException != null )
 					return objPageProvider.LastException;
 				return exLast;
 			}

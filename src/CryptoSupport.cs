@@ -36,6 +36,7 @@ namespace Obvivia.Reseller.SOLVATEC
 			catch( Exception exError )
 			{
 				ErrorService.Log( exError );
+				throw;
 			}
 			finally
 			{

@@ -322,7 +322,8 @@ namespace Obvivia.Reseller.SOLVATEC
 
 				s.Append("CommonAppDataRegistry: ");
 				// A RegistryKey is appended through ToString, which gives the key's full name.
-				s.Append(Application.CommonAppDataRegistry);
+				using (Microsoft.Win32.RegistryKey keyCommon = Application.CommonAppDataRegistry)
+					s.Append(keyCommon);
 				s.Append(Environment.NewLine);
 
 				s.Append("CompanyName:           ");
@@ -362,7 +363,8 @@ namespace Obvivia.Reseller.SOLVATEC
 				s.Append(Environment.NewLine);
 
 				s.Append("UserAppDataRegistry:   ");
-				s.Append(Application.UserAppDataRegistry);
+				using (Microsoft.Win32.RegistryKey keyUser = Application.UserAppDataRegistry)
+					s.Append(keyUser);
 				s.Append(Environment.NewLine);
 				s.Append(Environment.NewLine);
 				s.Append(Environment.NewLine);

@@ -35,7 +35,7 @@ namespace Obvivia.Reseller.SOLVATEC
 			LoadControlResources();
 
 			// Details starts hidden; the two-argument ShowError hides it again and the
-			// three-argument one leaves it as it is.
+			// three-argument one shows it.
 			cmdDetails.Visible = false;
 		}
 
@@ -202,6 +202,7 @@ namespace Obvivia.Reseller.SOLVATEC
 		{
 			this.Cursor				= System.Windows.Forms.Cursors.Default;
 			sTraceDump				= TraceDump;
+			cmdDetails.Visible		= true;
 			labelPrompt.Text		= Prompt;
 			this.ShowDialog(HostForm);
 		}

@@ -15,6 +15,8 @@ using Obvivia.Reseller.SOLVATEC.PagePrint;
 
 namespace Tests
 {
+	using PhotoCenterSettings = Obvivia.Reseller.SOLVATEC.PagePrint.PhotoCenterSettings;
+
 	/// <summary>
 	/// The helper rules that the jobs rest on.
 	/// </summary>
@@ -142,6 +144,53 @@ namespace Tests
 			string sOther = null;
 			Exception ex = Record.Exception( () => sOther = CryptoSupport.Decrypt( sEncrypted, "two" ));
 			Assert.True( ex != null || sOther != "s3cret pässword" );
+
+			// A failed encryption throws, so the caller keeps no partial cipher
+			Assert.Throws<ArgumentNullException>( () => CryptoSupport.Encrypt( null, "one" ));
+		}
+
+		[Fact]
+		public void FormError_ShowsDetailsWithATraceDump()
+		{
+			FormError frmError = new FormError();
+			bool bDetails = false;
+			frmError.Shown += delegate
+			{
+				bDetails = frmError.Controls["cmdDetails"].Visible;
+				frmError.Close();
+			};
+
+			frmError.ShowError( null, "It failed.", "at Main()" );
+
+			Assert.True( bDetails );
+		}
+
+		[Fact]
+		public void PhotoCenterSettings_DefaultsAndSavesWhereTheProductsComeFrom()
+		{
+			try
+			{
+				PhotoCenterSettings.Initialize( Element( "<PhotoCenter><Login host='login.example'/></PhotoCenter>" ).OwnerDocument );
+				Assert.Equal( "http", PhotoCenterSettings.Current.GetProductsScheme );
+				Assert.Equal( 80, PhotoCenterSettings.Current.GetProductsPort );
+				Assert.Equal( "www.obvivia.com", PhotoCenterSettings.Current.GetProductsHost );
+				Assert.Equal( "storybookapi/", PhotoCenterSettings.Current.GetProductsPath );
+
+				PhotoCenterSettings.Initialize( Element( "<PhotoCenter><GetProducts urlscheme='https' host='cat.example' port='8443' path='/c.xml' downloadfile='true'/></PhotoCenter>" ).OwnerDocument );
+				XmlElement xmlSaved = Element( "<PhotoCenter/>" );
+				PhotoCenterSettings.Current.Save( xmlSaved );
+				PhotoCenterSettings.Initialize( xmlSaved.OwnerDocument );
+
+				Assert.Equal( "https", PhotoCenterSettings.Current.GetProductsScheme );
+				Assert.Equal( 8443, PhotoCenterSettings.Current.GetProductsPort );
+				Assert.Equal( "cat.example", PhotoCenterSettings.Current.GetProductsHost );
+				Assert.Equal( "/c.xml", PhotoCenterSettings.Current.GetProductsPath );
+				Assert.True( PhotoCenterSettings.Current.GetProductsFromFile );
+			}
+			finally
+			{
+				TestService.PointSettings( "8642", "8642" );
+			}
 		}
 
 		[Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 using Obvivia.Reseller.SOLVATEC.PagePrint;
@@ -42,6 +44,7 @@ namespace Tests
 			string sAlbum = DateTime.Today.ToString( "MM-dd-yyyy" );
 
 			job.SelectItems( listPages );
+			Assert.Throws<Exception>( () => job.SelectItems( listPages ));
 
 			Assert.True( TestService.WaitFor( () => job.CurrentState == RemoteJobState.UploadComplete, 30 ), job.ErrorMessage );
 			string sFolder = Directory.GetDirectories( service.Service.UploadFolder )[0];
@@ -53,11 +56,51 @@ namespace Tests
 		}
 
 		[Fact]
-		public void WrongPassword_ReturnsFalseAndStaysInLogin()
+		public void SignIn_StaysInLoginOnAWrongPasswordAndWaitsInSelectOnARightOne()
 		{
 			Assert.False( job.Login( TestService.USER, "wrong", false ));
 			Assert.Equal( RemoteJobState.Login, job.CurrentState );
 			Assert.Throws<Exception>( () => job.SelectItems( listPages ));
+
+			Assert.True( job.Login( TestService.USER, "demo", false ));
+			Assert.Equal( RemoteJobState.Select, job.CurrentState );
+			Assert.False( job.Uploading );
+			job.ResetLogin();
+			Assert.Equal( RemoteJobState.Login, job.CurrentState );
+		}
+
+		[Fact]
+		public void SignedIn_StartUploadsWithTheDialogsTypeAndName()
+		{
+			Assert.True( job.Login( TestService.USER, "demo", false ));
+			FormRemotePrint frmPrint = new FormRemotePrint();
+			frmPrint.Shown += delegate
+			{
+				( (Button)frmPrint.Controls.Find( "buttonStart", true )[0] ).PerformClick();
+				new Thread( () =>
+				{
+					TestService.WaitFor( () => job.CurrentState == RemoteJobState.UploadComplete, 30 );
+					frmPrint.Invoke( (MethodInvoker)frmPrint.Close );
+				}).Start();
+			};
+
+			frmPrint.PrintItems( listPages, "12x12page", "Trip" );
+
+			Assert.Equal( RemoteJobState.UploadComplete, job.CurrentState );
+			Assert.True( File.Exists( Path.Combine( Directory.GetDirectories( service.Service.UploadFolder )[0], "Trip_002" )));
+			Assert.EndsWith( ",FileType=12x12page", job.WebSite );
+		}
+
+		[Fact]
+		public void AbortWhileConnecting_StopsTheUpload()
+		{
+			Assert.True( job.Login( TestService.USER, "demo", false ));
+			job.SelectItems( listPages );
+			Assert.Equal( RemoteJobState.Connecting, job.CurrentState );
+
+			job.Abort();
+
+			Assert.False( TestService.WaitFor( () => job.CurrentState != RemoteJobState.Login, 3 ));
 		}
 
 		[Fact]

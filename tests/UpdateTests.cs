@@ -75,6 +75,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Update_WithACatalogueThatFailsToLoad_KeepsTheOldCatalogue()
+		{
+			// Two categories of one name, which the loaders refuse
+			service.Service.BookCatalogueFile = TwiceNamedCategory( service.Service.BookCatalogueFile );
+			service.Service.PageCatalogueFile = TwiceNamedCategory( service.Service.PageCatalogueFile );
+
+			Update();
+
+			Assert.Equal( ProductUpdateStatus.Failed, provider.ProductUpdateStatus );
+			Assert.Equal( 6, ProductIDs().Length );
+			Assert.Equal( new[] { "Books", "Calendars", "Page Prints" }, provider.GetCategoryNames() );
+			Assert.DoesNotContain( "BOOK-10x10-PHOTO", File.ReadAllText( Path.Combine( sDataFolder, "BookProducts.xml" )));
+			Assert.DoesNotContain( "PRINT-10x10", File.ReadAllText( Path.Combine( sDataFolder, "PageProducts.xml" )));
+		}
+
+		string TwiceNamedCategory( string File )
+		{
+			string sBad = Path.Combine( service.Folder, Path.GetFileName( File ));
+			System.IO.File.WriteAllText( sBad, System.IO.File.ReadAllText( File ).Replace( "<Categories>", "<Categories><Category Name='Twice'/><Category Name='Twice'/>" ));
+			return sBad;
+		}
+
+		[Fact]
 		public void BookLoader_ReadsACatalogueFile()
 		{
 			string sCatalogue = Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "BookCatalogue.xml" );

@@ -57,6 +57,7 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 			// failed fetch never truncates it.
 			string sFolder = System.IO.Path.GetDirectoryName( sExistingStyleFile );
 			string sNewStyleFile = Path.Combine( sFolder, "BookProducts_new.xml" );
+			FileSupport.SafeKill( sNewStyleFile );
 			DownloadBookProducts( sNewStyleFile );
 			// The download writes nothing when the service answers with a non-zero status. This
 			// check turns that case into an exception before the singleton is replaced.
@@ -65,8 +66,11 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 
 			// Load project specifications from product file
 			Console.WriteLine( "Loading book products" );
-			singleton = new BookProductLoader();
-			singleton.LoadBookProducts( sNewStyleFile );
+			// A file that fails to load throws here, before it is published or overwrites the cache.
+			BookProductLoader loaderNew = new BookProductLoader();
+			if( !loaderNew.LoadBookProducts( sNewStyleFile ))
+				throw new Exception( string.Format( "Cannot load new style file {0}", sNewStyleFile ));
+			singleton = loaderNew;
 
 			// Copy the new product styles
 			FileSupport.SafeKill( StyleFileName );
@@ -281,7 +285,7 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 			return listProjectSpecs.ToArray();
 		}
 
-		void LoadBookProducts( string sProductFile )
+		bool LoadBookProducts( string sProductFile )
 		{
 			try
 			{
@@ -300,10 +304,12 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 					if( xmlNodeCategories is XmlElement )
 						LoadCategories( (XmlElement)xmlNodeCategories );
 				}
+				return true;
 			}
 			catch( Exception ex )
 			{
 				ErrorService.Show( ex );
+				return false;
 			}
 		}
 

@@ -354,8 +354,8 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 		{
 			try
 			{
-				// Only statusUpdates reflects this run. If the list rebuild fails,
-				// BuildProjectSpecList handles it and sets statusProducts to OutOfDate.
+				// If the list rebuild fails, BuildProjectSpecList sets statusProducts to OutOfDate
+				// and rethrows, so this run ends OutOfDate too.
 				statusUpdates = ProductUpdateStatus.Updating;
 				BookProductLoader.DownloadProductUpdates();
 				BuildProjectSpecList();
@@ -376,24 +376,26 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 		{
 			try
 			{
-				// A new dictionary is assigned, so an earlier result returned by GetProjects is
-				// not cleared by a rebuild.
-				listBookProducts = new Dictionary<string, ProjectSpec>();
+				// A new dictionary is filled and then assigned, so an earlier result returned by
+				// GetProjects is not cleared by a rebuild, and readers never see a partial one.
+				Dictionary<string, ProjectSpec> listNew = new Dictionary<string, ProjectSpec>();
 				ProjectSpec[] aProjects = BookProductLoader.Current.GetBookProducts();
 				foreach (ProjectSpec project in aProjects)
 				{
 					// Products with the same ID keep the first one loaded.
-					if (!listBookProducts.ContainsKey(project.ID))
+					if (!listNew.ContainsKey(project.ID))
 					{
-						listBookProducts.Add(project.ID, project);
+						listNew.Add(project.ID, project);
 					}
 				}
+				listBookProducts = listNew;
 				statusProducts = ProductInformationStatus.Ready;
 			}
 			catch (Exception exUnhandled)
 			{
 				exLast = exUnhandled;
 				statusProducts = ProductInformationStatus.OutOfDate;
+				throw;
 			}
 		}
 

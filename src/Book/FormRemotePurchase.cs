@@ -904,7 +904,7 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 				objProject = orderData.ProjectSpec;
 				if( objProject == null)
 				{
-                    ErrorService.Message(string.Format("The specified product ({0}) is not supported by the current version of the order provider.", orderData.ProjectSpec.Name));
+                    ErrorService.Message(string.Format("The specified product ({0}) is not supported by the current version of the order provider.", orderData.OrderName));
 					return false;
 				}
 
@@ -1210,7 +1210,7 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 				nTransferred = e.Transferred;
 				nTotalFiles = e.TotalFiles;
 
-				nProgressFileValue = (int) ((float) nTransferred / (float) nFileSize * 100.0F);
+				nProgressFileValue = nFileSize == 0 ? 100 : (int) ((float) nTransferred / (float) nFileSize * 100.0F);
 				nProgressTotalMaximum = nTotalFiles * 100;
 
 				int nTotalProgress = 100 * nCurrentFile + nProgressFileValue;
@@ -1696,6 +1696,8 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 			try
 			{
 				// Draw the values.
+				if (e.Index < 0)
+					return;
 				Rectangle rc = e.Bounds;
 				ProductCoverColor objColor = (ProductCoverColor) cboCoverColor.Items[e.Index];
 
@@ -1729,6 +1731,7 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 				int nCenter = (rc.Height - (int) System.Math.Ceiling(size.Height)) / 2;
 				rc.Y += nCenter;
 				e.Graphics.DrawString(objColor.Name, this.Font, Brushes.Black, rc, f);
+				f.Dispose();
 			}
 			catch(Exception ex)
 			{

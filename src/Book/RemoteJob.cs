@@ -397,8 +397,8 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 					Thread t = objThread;
 					if (t != null)
 					{
-						// The worker checks bAbort between chunks; if it has not exited after
-						// 10,000 ms, the thread is aborted outright.
+						// The worker checks bAbort while it waits and between chunks; if it has not
+						// exited after 10,000 ms, the thread is aborted outright.
 						bAbort = true;
 						if (!t.Join(10000)) t.Abort();
 					}
@@ -445,10 +445,12 @@ namespace Obvivia.Reseller.SOLVATEC.Book
 				//
 				UploadReadyResponse	nSyncResponse;
 
-				// Polls every 2 seconds with no limit while the server reports NotReady; each poll
-				// overwrites sErrorMessage.
+				// Polls every 2 seconds while the server reports NotReady, until Abort sets bAbort;
+				// each poll overwrites sErrorMessage.
 				while ((nSyncResponse = objProvider.IsReadyForUpload(out sErrorMessage)) == UploadReadyResponse.NotReady)
 				{
+					if (bAbort)
+						ThrowUserCancel();
 					Thread.Sleep(2000);
 				}
 

@@ -118,6 +118,8 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 				{
 					components.Dispose();
 				}
+				brMediumBackground.Dispose();
+				brPinline.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -900,8 +902,8 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
         }
 
 
-        // Per-file percent. For example, 512 of 1024 bytes sent gives 50.
-        nProgressFileValue    = (int)((float)nTransferred/nFileSize * 100.0f);
+        // Per-file percent; an empty file counts as done. For example, 512 of 1024 bytes sent gives 50.
+        nProgressFileValue    = nFileSize == 0 ? 100 : (int)((float)nTransferred/nFileSize * 100.0f);
         // The total scale gives each file 100 steps. For example, 4 files give 400.
         nProgressTotalMaximum = nTotalFiles * 100;
         int nProgress = 100 * nCurrentFile + nProgressFileValue;
@@ -1237,6 +1239,8 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
     {
       try
       {
+        objJob.TargetUploadType = this.sTargetUploadType;
+        objJob.OrderName = this.sOrderName;
         objJob.SelectItems( this.lstAllItems );
       }
       catch ( Exception ex )
@@ -1321,10 +1325,10 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
           // Settings are saved only after a successful login, so a wrong password is never
           // remembered.
           SaveSettings();
-          // The upload type is assigned before SelectItems.
+          // The upload type and order name are assigned before SelectItems.
           objJob.TargetUploadType = this.sTargetUploadType;
-          objJob.SelectItems( this.lstAllItems );
 		      objJob.OrderName = this.sOrderName;
+          objJob.SelectItems( this.lstAllItems );
         }
         else
         {

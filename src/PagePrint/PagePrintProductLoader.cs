@@ -55,6 +55,7 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 			string sExistingStyleFile = ProductOptionsFileName;
 			string sFolder = System.IO.Path.GetDirectoryName( sExistingStyleFile );
 			string sNewStyleFile = Path.Combine( sFolder, "PageProducts_new.xml" );
+			FileSupport.SafeKill( sNewStyleFile );
 			DownloadPrintProductOptions( sNewStyleFile );
 			// The download returns without writing anything when scheme, host and path are all
 			// empty, or when the service answers with a non-zero status. This check turns those
@@ -64,10 +65,12 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 
 			// Load project specifications from product file
 			Console.WriteLine( "Loading project styles" );
-			// The new file is loaded before it overwrites the cache. However, load errors do not
-			// throw, so a malformed file still reaches the copy below.
-			singleton = new PagePrintProductLoader();
-			singleton.LoadPrintProducts( sNewStyleFile );
+			// The new file is loaded before it is published or overwrites the cache; a file that
+			// fails to load throws here and leaves both as they were.
+			PagePrintProductLoader loaderNew = new PagePrintProductLoader();
+			if( !loaderNew.LoadPrintProducts( sNewStyleFile ))
+				throw new Exception( string.Format( "Cannot load new style file {0}", sNewStyleFile ));
+			singleton = loaderNew;
 
 			// Copy the new product styles
 			FileSupport.SafeKill( ProductOptionsFileName );
@@ -276,7 +279,7 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 			return null;
 		}
 
-		void LoadPrintProducts( string sProductFile )
+		bool LoadPrintProducts( string sProductFile )
 		{
 			try
 			{
@@ -295,10 +298,12 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 					if( xmlNodeCategories is XmlElement )
 						LoadCategories( (XmlElement)xmlNodeCategories );
 				}
+				return true;
 			}
 			catch( Exception ex )
 			{
 				ErrorService.Show( ex );
+				return false;
 			}
 		}
 

@@ -275,8 +275,8 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
             {
                 statusUpdates = ProductUpdateStatus.Pending;
 				PagePrintProductLoader.DownloadProductUpdates();
-				// The dictionary is replaced with a new one instead of being changed in place, so
-				// readers on other threads keep a complete list.
+				// The dictionary is filled before it replaces the old one, so readers on other
+				// threads keep a complete list; a failed rebuild throws and the update fails.
 				BuildProjectSpecList();
 				statusUpdates = ProductUpdateStatus.UpToDate;
 			}
@@ -296,23 +296,25 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
         {
             try
             {
-                listPageProducts = new Dictionary<string, ProjectSpec>();
+                Dictionary<string, ProjectSpec> listNew = new Dictionary<string, ProjectSpec>();
 
 				ProjectSpec[] arySpec = PagePrintProductLoader.Current.GetPagePrintProducts();
                 foreach (ProjectSpec objSpec in arySpec)
                 {
                     // Duplicate IDs keep the first product seen; later ones are skipped.
-                    if (listPageProducts.ContainsKey(objSpec.ID) == true)
+                    if (listNew.ContainsKey(objSpec.ID) == true)
                         continue;
 
-                    listPageProducts.Add(objSpec.ID, objSpec);
+                    listNew.Add(objSpec.ID, objSpec);
                 }
+                listPageProducts = listNew;
                 statusProducts = ProductInformationStatus.UpToDate;
             }
             catch (Exception ex)
             {
                 exLast = ex;
                 statusProducts = ProductInformationStatus.Failed;
+                throw;
             }
         }
 
@@ -330,7 +332,7 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 					UserSectionSpec objTarget = (UserSectionSpec)objProject.FindSectionByName("Pages");
 					if (objTarget == null)
 						return false;
-					return IsWorkablePageSize(objPages.PageSpec, objTarget.PageSpec);
+					return IsWorkablePageSize(objTarget.PageSpec, objPages.PageSpec);
 				}
 			}
 			catch(Exception ex)
@@ -356,9 +358,7 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 					if (objTarget == null)
 						continue;
 
-					// The product's page size is the base for the tolerance, and callers are not
-					// consistent about the argument order, so this check and IsWorkableProject can
-					// disagree near the limit.
+					// The product's page size is the base for the tolerance, as in IsWorkableProject.
 					if (IsWorkablePageSize(objTarget.PageSpec, objPages.PageSpec) == true)
 						return objProject;
 				}
@@ -433,8 +433,7 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
         //---------------------------------------------------------------------
         internal void SaveNewXml(string Filename)
         {
-            // Any failure while writing the file is silently swallowed; callers get no sign that
-            // nothing was saved.
+            // A failure while writing the file is logged and rethrown to the caller.
             try
             {
                 XmlDocument xdNew = new XmlDocument();
@@ -472,8 +471,10 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
                 xdNew.Save(Filename);
 
             }
-            catch
+            catch (Exception ex)
             {
+                ErrorService.Log(ex);
+                throw;
             }
         }
 

@@ -38,6 +38,7 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 
 		private PhotoCenterSettings( XmlDocument SettingsXml )
 		{
+			SetGetProductsDefaults();
 			SetLoginDefaults();
 			SetUploadDefaults();
 			SetViewDefaults();
@@ -310,6 +311,15 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 
 		public void Save( System.Xml.XmlElement xmlThis )
 		{
+			XmlElement		xmlGetProducts = xmlThis.OwnerDocument.CreateElement( "GetProducts" );
+			xmlGetProducts.SetAttribute( "urlscheme", sGetProductsScheme );
+			xmlGetProducts.SetAttribute( "port", iGetProductsPort.ToString() );
+			xmlGetProducts.SetAttribute( "host", sGetProductsHost );
+			xmlGetProducts.SetAttribute( "path", sGetProductsPath );
+			xmlGetProducts.SetAttribute( "downloadfile", bGetProductsFromFile.ToString() );
+
+			xmlThis.AppendChild( xmlGetProducts );
+
 			XmlElement		xmlLogin = xmlThis.OwnerDocument.CreateElement( "Login" );
 			xmlLogin.SetAttribute( "urlscheme", sLoginScheme );
 			xmlLogin.SetAttribute( "port", iLoginPort.ToString() );
@@ -350,6 +360,15 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 		}
 
 		#endregion
+
+		private void SetGetProductsDefaults()
+		{
+			sGetProductsScheme = "http";
+			iGetProductsPort = 80;
+			sGetProductsHost = "www.obvivia.com";
+			sGetProductsPath = "storybookapi/";
+			bGetProductsFromFile = false;
+		}
 
 		private void SetLoginDefaults()
 		{

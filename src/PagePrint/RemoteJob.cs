@@ -207,7 +207,7 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 				sUsername = NewUsername;
 				sPassword = NewPassword;
 
-				SetState(RemoteJobState.Connecting);
+				SetState(RemoteJobState.Select);
 				return true;
 			}
 			catch(Exception ex)
@@ -230,8 +230,8 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 		/// </summary>
 		public void SelectItems(List<string> TargetFiles)
 		{
-			// Login must have succeeded first, since only Login moves the job to Connecting.
-			if(nState != RemoteJobState.Connecting)
+			// Login must have succeeded first, since only Login moves the job to Select.
+			if(nState != RemoteJobState.Select)
 				throw new Exception("The job must be in the initial state in order to start.");
 
 			if(TargetFiles.Count == 0)
@@ -242,8 +242,10 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 			this.lstItems = new List<string>(TargetFiles);
 
 			// The abort flag is cleared before the thread starts so a stale flag from an earlier
-			// Abort cannot cancel the new run.
+			// Abort cannot cancel the new run. The job leaves Select at once, so a second call
+			// cannot start another thread.
 			bAbort = false;
+			SetState(RemoteJobState.Connecting);
 			ThreadStart objStart = new ThreadStart(UploadThread);
 			objThread = new Thread(objStart);
 			objThread.Name = "Remote Job Upload";
@@ -287,6 +289,7 @@ namespace Obvivia.Reseller.SOLVATEC.PagePrint
 			// Make sure we're done with the upload thread.
 			switch(nState)
 			{
+				case RemoteJobState.Connecting:
 				case RemoteJobState.Uploading:
 				{
 					// Abort the upload thread.
